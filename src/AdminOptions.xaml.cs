@@ -2065,7 +2065,7 @@ Group BY Module having Module is not null");
             }
             sbPatchDetails.Append("</XML>");
             string err = "";
-            new ZipUtil().ZipOnly(pathUpload, pathUpload + ".zip", out err);
+            new ZipUtil().ZipOnly(pathUpload, pathUpload + ".zip", ref err);
 
             ArrayList alParams = new ArrayList();
             alParams.Add(2);

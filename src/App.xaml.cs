@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace DORDARIA.DB
+{
+    /// <summary>
+    /// The program's start: it opens the Login window.
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
