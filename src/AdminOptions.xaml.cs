@@ -74,6 +74,7 @@ namespace DORDARIA.DB
         public void BindData(DataTable dt)
         {
             Logger.DebugLog("DB AdminOptions", "BindData", "Entering");
+            CompanyListdt = dt;
             DataTable dtBindings = new DataTable();
             int cnt;
             for (cnt = 0; cnt < dt.Columns.Count; cnt++)
@@ -133,6 +134,9 @@ namespace DORDARIA.DB
 
             lstencBoxItems2.Add(new ComboBoxItems("", ""));
 
+            LicenseTabObject.CompanyList.Items.Clear();
+            CopySettingsObject.FromDataBase.Items.Clear();
+            CopySettingsObject.ToDataBase.Items.Clear();
             LicenseTabObject.CompanyList.Items.Add(new ComboBoxItems("DORDARIA2C", "0"));
 
             // Sorting the default view by Name orders every company combo alphabetically.
@@ -695,10 +699,7 @@ Group BY Module having Module is not null");
 
             int totcount = 0;
             int selectcount = 0;
-            // The total is taken from CompanyList although the rows counted are in
-            // ReindexCompanyList, so Select All follows only when the two lists have the same
-            // count.
-            totcount = CompanyList.Items.Count;
+            totcount = ReindexCompanyList.Items.Count;
             foreach (DataRowView dr in ReindexCompanyList.Items)
             {
                 if (Convert.ToBoolean(dr["Select"]) == true)
@@ -718,7 +719,7 @@ Group BY Module having Module is not null");
             DisplayMessage.Text = string.Empty;
             int totcount = 0;
             int selectcount = 0;
-            totcount = CompanyList.Items.Count;
+            totcount = ReindexCompanyList.Items.Count;
             foreach (DataRowView dr in ReindexCompanyList.Items)
             {
                 if (Convert.ToBoolean(dr["Select"]) == false)

@@ -23,8 +23,8 @@ namespace DORDARIA.DB
 	public partial class SiteUserMap : Window
 	{
 		/// <summary>
-		/// Window with only a Close button; the Loaded handler does nothing, so no site-user data
-		/// is read or written here.
+		/// The view over SiteUserMapViewModel, which LicenseTab hands in as DataContext; the
+		/// Loaded handler does nothing.
 		/// </summary>
 		public SiteUserMap()
 		{
@@ -39,6 +39,15 @@ namespace DORDARIA.DB
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			this.Close();
+		}
+
+		/// <summary>
+		/// A site chosen here runs the combo's SelectionChangedCommand, which reloads both user lists.
+		/// </summary>
+		private void Site_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			SiteUserMapViewModel vm = (SiteUserMapViewModel)this.DataContext;
+			vm.COMBO.SelectionChangedCommand.Execute(vm.COMBO.SelectedValue);
 		}
 	}
     
