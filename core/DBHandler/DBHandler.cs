@@ -218,7 +218,7 @@ where u.UserName = @UserName order by c.Name", "@UserName", Details[0]);
         {
             try
             {
-                DataRow company = Fill(DBIndex, "select DBIndex, convert(int, replace(VersionNo, '.', '')) NumVersionNo from ADM_Company where CompanyID = @CompanyID",
+                DataRow company = Fill(DBIndex, "select DBIndex, isnull(convert(int, replace(VersionNo, '.', '')), 0) NumVersionNo from ADM_Company where CompanyID = @CompanyID",
                     "@CompanyID", Convert.ToInt64(Details[0])).Tables[0].Rows[0];
                 DataTable scripts = Fill(DBIndex, @"declare @Mods xml = @Modules
 select VersionNo, Script from ADM_Scripts
@@ -484,6 +484,7 @@ commit", "@SiteID", Convert.ToInt64(A), "@XML", B);
                 case 11:
                     NonQuery("GetAccessRights", LCDBIndex, out Rows, "delete from ADM_LoginSessions where GUID = @GUID", "@GUID", A);
                     return new DataSet();
+                case 12:
                 default:
                     NonQuery("GetAccessRights", LCDBIndex, out Rows, @"update ADM_GlobalPreferences set Value = @License where Name = 'License'
 if @@rowcount = 0
