@@ -21,10 +21,9 @@ namespace DORDARIA.Tests
         }
 
         [Fact]
-        public void ModuleXmlListsTheLicensedModules()
+        public void EncodedTextStaysOneXmlValue()
         {
-            SessionManager.LicenseSettings = new Dictionary<string, string> { { "Modules", "BASE, MRP" } };
-            Assert.Equal("<XML><Row Mod=\"BASE\"/><Row Mod=\"MRP\"/></XML>", SessionManager.GetModuleXML());
+            Assert.Equal("a&amp;b&lt;c&gt;&quot;d&apos;", Util.EncodeXML("a&b<c>\"d'"));
         }
 
         [Fact]

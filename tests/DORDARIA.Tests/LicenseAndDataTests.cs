@@ -1,10 +1,13 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using DORDARIA.COMMON;
 using Xunit;
 
 namespace DORDARIA.Tests
 {
+    // The licence tests share SessionManager.LicenseSettings, so they stay in one class and run one at a time.
     public class LicenseAndDataTests
     {
         [Fact]
@@ -16,6 +19,26 @@ namespace DORDARIA.Tests
             Assert.Equal("1", code);
             Assert.Matches("^[0-9A-F]{4}(-[0-9A-F]{4}){3}$", fp.GetFormattedCode());
             Assert.Equal(fp.GetFormattedCode(), new ForwardProgress().GetFormattedCode());
+        }
+
+        [Fact]
+        public void LicenceFiguresComeFromTheAcceptedLicence()
+        {
+            SessionManager.LicenseSettings = new Dictionary<string, string> { { "Users", "10" }, { "Expiry", "2027-03-31" }, { "SiteMap", "true" } };
+            int count;
+            DateTime? expiry;
+            bool siteMap;
+            ForwardProgress.GetLinceInfo(out count, out expiry, out siteMap);
+            Assert.Equal(10, count);
+            Assert.Equal(new DateTime(2027, 3, 31), expiry);
+            Assert.True(siteMap);
+        }
+
+        [Fact]
+        public void ModuleXmlListsTheLicensedModules()
+        {
+            SessionManager.LicenseSettings = new Dictionary<string, string> { { "Modules", "BASE, MRP" } };
+            Assert.Equal("<XML><Row Mod=\"BASE\"/><Row Mod=\"MRP\"/></XML>", SessionManager.GetModuleXML());
         }
 
         [Fact]
