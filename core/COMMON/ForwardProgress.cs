@@ -57,7 +57,7 @@ namespace DORDARIA.COMMON
         /// </summary>
         public bool CheckForwardProgress(bool Server, out string Code, out string Message)
         {
-            string text, value;
+            string text, value, machineCode = GetFormattedCode();
             Code = ReadLicense(out text);
             Dictionary<string, string> settings = new Dictionary<string, string>();
             try
@@ -66,12 +66,12 @@ namespace DORDARIA.COMMON
                 {
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.XmlResolver = null;
-                    xDoc.LoadXml(Util.DecryptString(text, GetFormattedCode()));
+                    xDoc.LoadXml(Util.DecryptString(text, machineCode));
                     foreach (XmlNode node in xDoc.DocumentElement.ChildNodes)
                     {
                         settings[node.Name] = node.InnerText.Trim();
                     }
-                    if (!settings.TryGetValue("Code", out value) || value != GetFormattedCode())
+                    if (!settings.TryGetValue("Code", out value) || value != machineCode)
                         Code = "3";
                     else if (Server && (!settings.TryGetValue("Server", out value) || value.ToUpper() != "TRUE"))
                         Code = "7";
