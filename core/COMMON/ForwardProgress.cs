@@ -50,9 +50,9 @@ namespace DORDARIA.COMMON
         }
 
         /// <summary>
-        /// Reads and checks the licence. Code "1": no licence file; "2": it cannot be read; "3":
-        /// it is for another machine; "7": a server licence is asked and this is not one; "6": it
-        /// has expired. On success the licence's elements fill SessionManager.LicenseSettings and
+        /// Reads and checks the licence. Code "1": no licence file; "2": it cannot be read or does
+        /// not decrypt with this machine's code; "3": it is for another machine; "7": a server
+        /// licence is asked and this is not one; "6": it has expired. On success the licence's elements fill SessionManager.LicenseSettings and
         /// SiteLicenses.
         /// </summary>
         public bool CheckForwardProgress(bool Server, out string Code, out string Message)
@@ -64,9 +64,12 @@ namespace DORDARIA.COMMON
             {
                 if (Code == "")
                 {
+                    string xml = Util.DecryptString(text, machineCode);
+                    if (xml == text)
+                        throw new FormatException("The licence does not decrypt with this machine's code");
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.XmlResolver = null;
-                    xDoc.LoadXml(Util.DecryptString(text, machineCode));
+                    xDoc.LoadXml(xml);
                     foreach (XmlNode node in xDoc.DocumentElement.ChildNodes)
                     {
                         settings[node.Name] = node.InnerText.Trim();

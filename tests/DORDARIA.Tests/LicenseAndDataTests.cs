@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using DORDARIA.COMMON;
 using Xunit;
 
@@ -19,6 +20,18 @@ namespace DORDARIA.Tests
             Assert.Equal("1", code);
             Assert.Matches("^[0-9A-F]{4}(-[0-9A-F]{4}){3}$", fp.GetFormattedCode());
             Assert.Equal(fp.GetFormattedCode(), new ForwardProgress().GetFormattedCode());
+
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DORDARIA.lic");
+            File.WriteAllText(file, "<L><Code>" + fp.GetFormattedCode() + "</Code><Server>TRUE</Server></L>");
+            try
+            {
+                Assert.False(fp.CheckForwardProgress(true, out code, out message));
+                Assert.Equal("2", code);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
