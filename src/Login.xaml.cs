@@ -32,6 +32,7 @@ namespace DORDARIA.DB
         private void btnLogin_Click(object sender, RoutedEventArgs e)
         {
             Logger.DebugLog("DB Login", "Login Click", "Entering");
+            this.lblMessage.Visibility = Visibility.Visible;
             if (this.txtUsername.Text.Trim() == "")
             {
                 this.lblMessage.Text = "Enter user name";
