@@ -297,15 +297,32 @@ delete from ADM_Company where CompanyID = @CompanyID", "@CompanyID", Convert.ToI
         }
 
         /// <summary>
-        /// [company index]: gives the company's admin (user 1) the central admin's password.
+        /// [company index]: gives the company's admin (user 1) the central admin's password; index
+        /// -1 ("ALL") does so in every company of ADM_Company, with Rows 1 when each was updated.
         /// </summary>
         public string UpdateAdminPwd(int DBIndex, ArrayList Details, out long Rows)
         {
             DataSet ds = Query("UpdateAdminPwd", DBIndex, out Rows, "select Password, IsPassEncr from ADM_Users where UserID = 1");
             if (Rows != 1)
                 return "Admin not found";
-            return NonQuery("UpdateAdminPwd", Convert.ToInt32(Details[0]), out Rows, "update ADM_Users set Password = @Password, IsPassEncr = @IsPassEncr where UserID = 1",
-                "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"]);
+            string sql = "update ADM_Users set Password = @Password, IsPassEncr = @IsPassEncr where UserID = 1";
+            if (Convert.ToInt32(Details[0]) != -1)
+                return NonQuery("UpdateAdminPwd", Convert.ToInt32(Details[0]), out Rows, sql, "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"]);
+            DataSet companies = Query("UpdateAdminPwd", DBIndex, out Rows, "select DBIndex from ADM_Company");
+            if (Rows < 0)
+                return companies.Tables[0].Rows[0]["ErrorMessage"].ToString();
+            string message = "Success";
+            long updated = 0;
+            foreach (DataRow company in companies.Tables[0].Rows)
+            {
+                string result = NonQuery("UpdateAdminPwd", Convert.ToInt32(company["DBIndex"]), out Rows, sql, "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"]);
+                if (Rows == 1)
+                    updated++;
+                else
+                    message = result;
+            }
+            Rows = updated == companies.Tables[0].Rows.Count ? 1 : 0;
+            return message;
         }
 
         /// <summary>
