@@ -166,7 +166,7 @@ namespace DORDARIA.DB
             }
 
             LicenseTabObject.CompanyList.SelectedValue = "0";
-            cmbCompanyAddOn.ItemsSource = lstencBoxItems;
+            cmbCompanyAddOn.ItemsSource = list;
 
             cmbDBMainCompany.ItemsSource = lstencBoxItems2;
             if (lstencBoxItems2.Count > 0)
