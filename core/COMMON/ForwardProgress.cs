@@ -52,8 +52,8 @@ namespace DORDARIA.COMMON
         /// <summary>
         /// Reads and checks the licence. Code "1": no licence file; "2": it cannot be read or does
         /// not decrypt with this machine's code; "3": it is for another machine; "7": a server
-        /// licence is asked and this is not one; "6": it has expired. On success the licence's elements fill SessionManager.LicenseSettings and
-        /// SiteLicenses.
+        /// licence is asked and this is not one; "6": it has expired. On success the licence's
+        /// elements fill SessionManager.LicenseSettings and SiteLicenses.
         /// </summary>
         public bool CheckForwardProgress(bool Server, out string Code, out string Message)
         {

@@ -306,8 +306,9 @@ delete from ADM_Company where CompanyID = @CompanyID", "@CompanyID", Convert.ToI
             if (Rows != 1)
                 return "Admin not found";
             string sql = "update ADM_Users set Password = @Password, IsPassEncr = @IsPassEncr where UserID = 1";
+            object[] admin = { "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"] };
             if (Convert.ToInt32(Details[0]) != -1)
-                return NonQuery("UpdateAdminPwd", Convert.ToInt32(Details[0]), out Rows, sql, "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"]);
+                return NonQuery("UpdateAdminPwd", Convert.ToInt32(Details[0]), out Rows, sql, admin);
             DataSet companies = Query("UpdateAdminPwd", DBIndex, out Rows, "select DBIndex from ADM_Company");
             if (Rows < 0)
                 return companies.Tables[0].Rows[0]["ErrorMessage"].ToString();
@@ -315,7 +316,7 @@ delete from ADM_Company where CompanyID = @CompanyID", "@CompanyID", Convert.ToI
             long updated = 0;
             foreach (DataRow company in companies.Tables[0].Rows)
             {
-                string result = NonQuery("UpdateAdminPwd", Convert.ToInt32(company["DBIndex"]), out Rows, sql, "@Password", ds.Tables[0].Rows[0]["Password"], "@IsPassEncr", ds.Tables[0].Rows[0]["IsPassEncr"]);
+                string result = NonQuery("UpdateAdminPwd", Convert.ToInt32(company["DBIndex"]), out Rows, sql, admin);
                 if (Rows == 1)
                     updated++;
                 else
