@@ -410,15 +410,22 @@ namespace DORDARIA.DB
                             {
                                 zu.ZipOnly(Loc + "\\" + FName, Loc + "\\" + FName + ".zip", ref ErrMsg);
                             }
-                            di = new System.IO.DirectoryInfo(Loc + "\\" + FName);
-                            di.Delete(true);
+                            // The folder holding the .Bak is deleted only once the zip is made.
+                            if (ErrMsg == string.Empty)
+                            {
+                                di = new System.IO.DirectoryInfo(Loc + "\\" + FName);
+                                di.Delete(true);
+                            }
                         }
 
                         if (formatSelected == "1")
                         {
                             // ErrMsg carries both errors and the success text. It is shown as-is
-                            // in the red label when the worker completes.
-                            ErrMsg = " Backup completed @ " + Loc + "\\" + FName + ".zip ";
+                            // in the red label when the worker completes; a zip error stays.
+                            if (ErrMsg == string.Empty)
+                            {
+                                ErrMsg = " Backup completed @ " + Loc + "\\" + FName + ".zip ";
+                            }
                         }
                         else
                         {
@@ -440,18 +447,29 @@ namespace DORDARIA.DB
                             {
                                 zu.ZipOnly(Loc + "\\" + sFName2, Loc + "\\" + sFName2 + ".zip", ref ErrMsgDORDARIA2C);
                             }
-                            di = new System.IO.DirectoryInfo(Loc + "\\" + sFName2);
-                            di.Delete(true);
+                            if (ErrMsgDORDARIA2C == string.Empty)
+                            {
+                                di = new System.IO.DirectoryInfo(Loc + "\\" + sFName2);
+                                di.Delete(true);
+                            }
                         }
 
                         if (formatSelected == "1")
                         {
-                            ErrMsg += System.Environment.NewLine + "DORDARIA2C Backup completed @ " + Loc + "\\" + sFName2 + ".zip ";
+                            if (ErrMsgDORDARIA2C == string.Empty)
+                            {
+                                ErrMsg += System.Environment.NewLine + "DORDARIA2C Backup completed @ " + Loc + "\\" + sFName2 + ".zip ";
+                            }
                         }
                         else
                         {
                             ErrMsg += System.Environment.NewLine + "DORDARIA2C Backup completed @ " + Loc + "\\" + sFName2 + ".bak ";
                         }
+                    }
+                    // A failed backup or zip of DORDARIA2C is shown on its own line.
+                    if (IsDORDARIA2CBackup && ErrMsgDORDARIA2C != string.Empty)
+                    {
+                        ErrMsg += System.Environment.NewLine + "DORDARIA2C Error : " + ErrMsgDORDARIA2C;
                     }
                     // Attachments are zipped whatever happened to the database backups. They use
                     // the same passcode and are named FName_Attachments.zip beside the other

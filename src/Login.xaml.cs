@@ -67,7 +67,7 @@ namespace DORDARIA.DB
                         dbpwd = Util.DecryptString(ds.Tables[0].Rows[0]["Password"].ToString(), "");
                     }
                 }
-                if (ds.Tables.Count > 2 && (Convert.ToDouble(ds.Tables[2].Rows[0][0].ToString().Replace(".", ""))) < 2100)
+                if (ds.Tables.Count > 2 && ds.Tables[2].Rows.Count > 0 && (Convert.ToDouble(ds.Tables[2].Rows[0][0].ToString().Replace(".", ""))) < 2100)
                 {
                     this.lblMessage.Text = "Use Old DB to upgrade.";
                     return false;
@@ -156,7 +156,7 @@ namespace DORDARIA.DB
             DirectoryInfo d = new DirectoryInfo(path);
             double scriptcount = 0;
             double successscriptcount = 1, Failedcount = 0;
-            foreach (var dir in d.GetDirectories())
+            foreach (var dir in d.Exists ? d.GetDirectories() : new DirectoryInfo[0])
             {
                 if (Double.TryParse(dir.Name.Replace(".", ""), out dblversion) && Convert.ToDouble(dir.Name.Replace(".", "")) > VersionNO)
                 {
@@ -167,7 +167,7 @@ namespace DORDARIA.DB
             if (d.Exists)
             {
                 DirectoryInfo[] Dirs;
-                Dirs = d.GetDirectories().OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
+                Dirs = d.GetDirectories().Where(a => Double.TryParse(a.Name.Replace(".", ""), out dblversion)).OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
 
                 foreach (var dir in Dirs)
                 {
@@ -181,7 +181,7 @@ namespace DORDARIA.DB
                             {
                                 if (String.Compare(files[index].Extension, ".BrateLin", true) == 0)
                                 { continue; }
-                                script = files[index].OpenText().ReadToEnd();
+                                script = File.ReadAllText(files[index].FullName);
                                 if (script.Length > 0)
                                 {
                                     script = script.Replace("GO\r\n", "").Replace("go\r\n", "");
@@ -286,6 +286,14 @@ namespace DORDARIA.DB
         {
             this.pnlLogin.Visibility = Visibility.Visible;
             pnlProgress.Visibility = Visibility.Collapsed;
+            if (e.Error != null)
+            {
+                Logger.ErrorLog("DB Login", "load", e.Error.Message, e.Error);
+                lblMessage.Visibility = Visibility.Visible;
+                lblMessage.Text = e.Error.Message;
+                LoginFields.Visibility = Visibility.Hidden;
+                LoginButtons.Visibility = Visibility.Hidden;
+            }
         }
 
         void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -299,7 +307,10 @@ namespace DORDARIA.DB
             string path = ConfigurationManager.AppSettings["DataBaseFilePath"];
             DBHandler db = new DBHandler();
             Logger.DebugLog("DB Login", "load", "Creating Database");
-            db.CreateDatabase("DORDARIA2C", path);
+            if (!db.CreateDatabase("DORDARIA2C", path))
+            {
+                throw new InvalidOperationException("Failed to create database");
+            }
             Logger.DebugLog("DB Login", "load", "Database Created Successfully");
             ExecuteScripts(0);
             InsertScripts(0);
@@ -320,7 +331,7 @@ namespace DORDARIA.DB
             DirectoryInfo d = new DirectoryInfo(path);
             double scriptcount = 0;
             double successscriptcount = 1, Failedcount = 0;
-            foreach (var dir in d.GetDirectories())
+            foreach (var dir in d.Exists ? d.GetDirectories() : new DirectoryInfo[0])
             {
                 if (Double.TryParse(dir.Name.Replace(".", ""), out dblversion) && Convert.ToDouble(dir.Name.Replace(".", "")) > VersionNO)
                 {
@@ -331,7 +342,7 @@ namespace DORDARIA.DB
             if (d.Exists)
             {
                 DirectoryInfo[] Dirs;
-                Dirs = d.GetDirectories().OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
+                Dirs = d.GetDirectories().Where(a => Double.TryParse(a.Name.Replace(".", ""), out dblversion)).OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
 
                 foreach (var dir in Dirs)
                 {
@@ -343,7 +354,7 @@ namespace DORDARIA.DB
                         {
                             try
                             {
-                                script = files[index].OpenText().ReadToEnd();
+                                script = File.ReadAllText(files[index].FullName);
                                 if (script.Length > 0)
                                 {
                                     script = script.Replace("GO\r\n", "").Replace("go\r\n", "");
@@ -383,7 +394,7 @@ namespace DORDARIA.DB
             DirectoryInfo d = new DirectoryInfo(path);
             double scriptcount = 0;
             double successscriptcount = 1, Failedcount = 0;
-            foreach (var dir in d.GetDirectories())
+            foreach (var dir in d.Exists ? d.GetDirectories() : new DirectoryInfo[0])
             {
                 if (Double.TryParse(dir.Name.Replace(".", ""), out dblversion) && Convert.ToDouble(dir.Name.Replace(".", "")) > VersionNO)
                 {
@@ -394,7 +405,7 @@ namespace DORDARIA.DB
             if (d.Exists)
             {
                 DirectoryInfo[] Dirs;
-                Dirs = d.GetDirectories().OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
+                Dirs = d.GetDirectories().Where(a => Double.TryParse(a.Name.Replace(".", ""), out dblversion)).OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
                 
                 foreach (var dir in Dirs)
                 {
@@ -408,7 +419,7 @@ namespace DORDARIA.DB
                             {
                                 if (String.Compare(files[index].Extension, ".BrateLin", true) == 0)
                                 { continue; }
-                                script = files[index].OpenText().ReadToEnd();
+                                script = File.ReadAllText(files[index].FullName);
 
                                 if (script.Length > 0)
                                 {
@@ -418,7 +429,7 @@ namespace DORDARIA.DB
                                     ScriptDetails.Add(dir.Name);
                                     ScriptDetails.Add(script);
                                     ScriptDetails.Add(++ScriptCount);
-                                    ScriptDetails.Add(files[index].Extension == ".REVENUDB" ? "BASE" : files[index].Extension.Substring(1, files[index].Extension.Length - 3));
+                                    ScriptDetails.Add(String.Compare(files[index].Extension, ".REVENUDB", true) == 0 ? "BASE" : files[index].Extension.Substring(1, files[index].Extension.Length - 3));
                                     ScriptDetails.Add(1);
                                     Logger.DebugLog("DB Login", "InsertScripts", "Executing" + dir.Name + ":" + files[index].Name);
                                     long Result;
@@ -457,7 +468,7 @@ namespace DORDARIA.DB
             DirectoryInfo d = new DirectoryInfo(path);
             double scriptcount = 0;
             double successscriptcount = 0, Failedcount = 0;
-            foreach (var dir in d.GetDirectories())
+            foreach (var dir in d.Exists ? d.GetDirectories() : new DirectoryInfo[0])
             {
                 if (Double.TryParse(dir.Name.Replace(".", ""), out dblversion) && Convert.ToDouble(dir.Name.Replace(".", "")) > VersionNO)
                 {
@@ -468,7 +479,7 @@ namespace DORDARIA.DB
             if (scriptcount > 0)
             {
                 DirectoryInfo[] Dirs;
-                Dirs = d.GetDirectories().OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
+                Dirs = d.GetDirectories().Where(a => Double.TryParse(a.Name.Replace(".", ""), out dblversion)).OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
                 
                 foreach (var dir in Dirs)
                 {
@@ -480,7 +491,7 @@ namespace DORDARIA.DB
                         {
                             try
                             {
-                                script = files[index].OpenText().ReadToEnd();
+                                script = File.ReadAllText(files[index].FullName);
 
                                 if (script.Length > 0)
                                 {

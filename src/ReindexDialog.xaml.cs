@@ -155,11 +155,12 @@ namespace DORDARIA.DB
 		}
 
 		/// <summary>
-		/// Also runs after a cancel. The message says "Completed" even then.
+		/// Also runs after a cancel. The message says "Completed" even then, unless the run ended
+		/// with an error.
 		/// </summary>
 		void bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			obj.DisplayMessage = "Completed";
+			obj.DisplayMessage = e.Error == null ? "Completed" : "Error: " + e.Error.Message;
 			btnStart.IsEnabled = true;
 			chkHistory.IsEnabled = true;
 		}

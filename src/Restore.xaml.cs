@@ -137,9 +137,10 @@ namespace DORDARIA.DB
                 this.list.ItemsSource = ltemp;
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                this.list.ItemsSource = null;
+                this.DisplayMessage.Text = ex.Message;
             }
         }
         #endregion
@@ -202,6 +203,11 @@ namespace DORDARIA.DB
                 }
                 this.Pascode = this.PassCode.Password;
             }
+            else
+            {
+                this.decrypt = false;
+                this.Pascode = "";
+            }
 
             if (this.list.SelectedItem == null)
             {
@@ -220,12 +226,10 @@ namespace DORDARIA.DB
             if (Temp.Length > 0)
             {
                 // Each row is an anonymous object, so its ToString() is "{ Filename = x, Size =
-                // ..., Date = ... }". The name is the text after the first '=' in the first
-                // comma-separated part, and it keeps a leading space that the Trim() in
-                // RestoreData removes.
-                string[] Arr = Temp.Split(',');
-                string[] arr1 = Arr[0].Split('=');
-                SFilename = arr1[1];
+                // ..., Date = ... }". The name is the text between the first '=' and the last
+                // ", Size = ", and it keeps a leading space that the Trim() in RestoreData removes.
+                int start = Temp.IndexOf('=') + 1;
+                SFilename = Temp.Substring(start, Temp.LastIndexOf(", Size = ") - start);
             }
             SelectedFileName = SFilename;
 
@@ -445,6 +449,7 @@ namespace DORDARIA.DB
                 catch
                 {
                     this.ErrMsg = "Failed to create database";
+                    return;
                 }
 
                 try
@@ -490,6 +495,7 @@ namespace DORDARIA.DB
                 catch (Exception ex)
                 {
                     this.ErrMsg = "Failed to creating the Company :\n\n" + ex.Message;
+                    return;
                 }
             }
             // Single quotes are doubled so the path stays one T-SQL string literal. WITH REPLACE
@@ -525,12 +531,13 @@ namespace DORDARIA.DB
                 Qry += " 	where UserName not in (select UserName from [DORDARIA2C].[dbo].ADM_Users)";
                 Qry += " 	select @CompID=CompanyID from [DORDARIA2C].dbo.ADM_Company";
                 Qry += " 	where DBIndex=" + dbIndex;
-                // Registry users whose names already appear in the restored company are mapped to
-                // it. User 1 and the signed-in user are left out of this step.
+                // Registry users whose names already appear in the restored company, and who are not
+                // yet mapped to it, are mapped to it. User 1 and the signed-in user are left out.
                 Qry += "  insert into [DORDARIA2C].dbo.ADM_UserCompanyMap(UserID,CompanyID,IsDefault,GUID,CreatedBy,CreatedDate) ";
                 Qry += "  select 	UserID ,@CompID,0,NEWID(),'admin',CONVERT(FLOAT,GETDATE()) from [DORDARIA2C].dbo.ADM_Users";
                 Qry += "	where UserName in (select UserName from [DORDARIA2C" + dbIndex + "].[dbo].ADM_Users) ";
                 Qry += "	and UserID not in (1," + oParent.UserID + ")";
+                Qry += "	and UserID not in (select UserID from [DORDARIA2C].dbo.ADM_UserCompanyMap where CompanyID=@CompID)";
                 Qry += " 	select @cnt=COUNT(id) from @tab";
                 Qry += " 	set @i=0";
                 Qry += " 	while(@i<@cnt)";

@@ -52,6 +52,14 @@ namespace DORDARIA.DB
 			}
 
 			XmlNode xappSettings = xDoc.DocumentElement.SelectSingleNode("appSettings");
+			if (xappSettings == null)
+			{
+				if (IgnoreMsg == false)
+				{
+					MessageBox.Show("XML Load Error: appSettings not found");
+				}
+				return;
+			}
 
 			// These two are reset first because the switch below sets them only when their key is
 			// present. The compressed flag is only ever set to true there, so a missing key has to
@@ -237,9 +245,22 @@ namespace DORDARIA.DB
 			// comments written since then by other tools are kept.
 			XmlDocument xDoc = new XmlDocument();
 			xDoc.XmlResolver = null;
-			xDoc.Load(txtNotifPath.Text + "\\DORDARIA.NOTIFICATIONS.exe.config");
+			try
+			{
+				xDoc.Load(txtNotifPath.Text + "\\DORDARIA.NOTIFICATIONS.exe.config");
+			}
+			catch(Exception ex)
+			{
+				MessageBox.Show("XML Load Error: " + ex.Message);
+				return;
+			}
 
 			this.xappSettings = xDoc.DocumentElement.SelectSingleNode("appSettings");
+			if (this.xappSettings == null)
+			{
+				MessageBox.Show("XML Load Error: appSettings not found");
+				return;
+			}
 
 			SetConfigValue(this.xappSettings, "CompanyIndex", txtCompanyIndex.Text);
 			SetConfigValue(this.xappSettings, "DBServer", txtDBServer.Text);
