@@ -20,6 +20,7 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Text.RegularExpressions;
 
 namespace DORDARIA.DB
 {
@@ -269,10 +270,10 @@ namespace DORDARIA.DB
                 // the window is still disabled and the progress panel shown.
                 if (!workerdbUpgrade.IsBusy)
                 {
-                    // The checkbox is read here on the UI thread, and the worker reads only the
-                    // copied field.
+                    // The checkbox and the grid's view are read here on the UI thread, and the
+                    // worker reads only the copied field and its argument.
                     IsCompanyModLic = chkBasedOnCompLIC.IsChecked.Value;
-                    workerdbUpgrade.RunWorkerAsync();
+                    workerdbUpgrade.RunWorkerAsync(CompanyList.ItemsSource);
                 }
             }
 
@@ -315,10 +316,10 @@ namespace DORDARIA.DB
                 ci = new System.Globalization.CultureInfo(Culture);
                 System.Threading.Thread.CurrentThread.CurrentCulture = ci;
             }
-            if (CompanyList.ItemsSource is DataView)
+            if (e.Argument is DataView)
             {
                 DBHandler.DBHandler dbh = new DBHandler.DBHandler();
-                DataTable dt = (CompanyList.ItemsSource as DataView).Table;
+                DataTable dt = (e.Argument as DataView).Table;
                 int selected = 0;
                 int success = 0;
                 string failMsg = "";
@@ -382,7 +383,7 @@ Group BY Module having Module is not null");
                         {
                             EncryptSP(dt.Rows[index]["DBIndex"].ToString());
                             success++;
-                            dt.Rows[index]["EXEC"] = true;
+                            Dispatcher.Invoke(new Action(() => dt.Rows[index]["EXEC"] = true));
                             Logger.DebugLog("DB AdminOptions", "Update Version", "Company ID" + dt.Rows[index]["CompanyID"].ToString() + " Message" + Message);
 
 
@@ -461,7 +462,7 @@ Group BY Module having Module is not null");
             double iSuccesCounter = 1;
             double iErrCounter = 0;
 
-            foreach (var folder in dir.GetDirectories())
+            foreach (var folder in dir.Exists ? dir.GetDirectories() : new DirectoryInfo[0])
             {
                 // Folder names are version numbers with their dots removed and parsed as doubles,
                 // so "5.2.1" is 521 and is loaded only when it is above VersionNO; folders whose
@@ -479,8 +480,9 @@ Group BY Module having Module is not null");
             {
                 // Folders are applied in ascending numeric order of their dot-less names, so 5.2.1
                 // (521) runs before 5.3 (53) only if 521 < 53 is false; the order follows the
-                // dot-less numbers, not the dotted versions.
-                var folders = dir.GetDirectories().OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
+                // dot-less numbers, not the dotted versions, as the script tables compare them.
+                // Folders whose names do not parse are left out.
+                var folders = dir.GetDirectories().Where(a => double.TryParse(a.Name.Replace(".", ""), out VersionNo)).OrderBy(a => Convert.ToDouble(a.Name.Replace(".", ""))).ToArray();
 
                 foreach (var folder in folders)
                 {
@@ -498,7 +500,7 @@ Group BY Module having Module is not null");
                                 if (string.Compare(entries[cntVersion].Extension, ".DordariaDB", true) == 0)
                                     continue;
 
-                                string txt = entries[cntVersion].OpenText().ReadToEnd();
+                                string txt = File.ReadAllText(entries[cntVersion].FullName);
                                 if (txt.Length > 0)
                                 {
                                     // Only GO batch separators followed by CRLF in upper or lower
@@ -1003,7 +1005,7 @@ Group BY Module having Module is not null");
                         if (rowsAffected > 0)
                         {
                             Ext++;
-                            dv[index]["Select"] = false;
+                            Dispatcher.Invoke(new Action(() => dv[index]["Select"] = false));
                             Logger.DebugLog("DB AdminOptions", "Delete", "Company ID" + dv[index]["CompanyID"].ToString() + " Message" + Message);
                         }
                         else
@@ -2066,7 +2068,11 @@ Group BY Module having Module is not null");
             }
             sbPatchDetails.Append("</XML>");
             string err = "";
-            new ZipUtil().ZipOnly(pathUpload, pathUpload + ".zip", ref err);
+            if (!new ZipUtil().ZipOnly(pathUpload, pathUpload + ".zip", ref err))
+            {
+                Dp.Text = err;
+                return;
+            }
 
             ArrayList alParams = new ArrayList();
             alParams.Add(2);
@@ -2580,7 +2586,7 @@ Group BY Module having Module is not null");
             {
                 connectionstring += ConfigurationManager.AppSettings["DBPassword"];
             }
-            strVersion = "0.0";
+            strVersion = strOldVersion;
             string strphysicalPath = AppDomain.CurrentDomain.BaseDirectory;
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(connectionstring);
 
@@ -2595,12 +2601,13 @@ Group BY Module having Module is not null");
 
                 bool pass = false;
                 DirectoryInfo dir = new DirectoryInfo(strphysicalPath + "VendorPortal");
-                foreach (var folder in dir.GetDirectories())
+                Version folderVersion, oldVersion;
+                Version.TryParse(strOldVersion, out oldVersion);
+                foreach (var folder in dir.GetDirectories().Where(f => Version.TryParse(f.Name, out folderVersion)).OrderBy(f => Version.Parse(f.Name)))
                 {
-                    // Folders are chosen by string.Compare of names against the stored version,
-                    // not by numeric value, and are visited in the order GetDirectories returns
-                    // them.
-                    if (string.Compare(folder.Name, strOldVersion) > 0)
+                    // Folders named as versions are visited in ascending version order and chosen
+                    // when above the stored version.
+                    if (Version.Parse(folder.Name).CompareTo(oldVersion) > 0)
                     {
                         // strVersion ends as the name of the last qualifying folder visited, and
                         // that value is written to ADM_GlobalPreferences.
@@ -2609,13 +2616,12 @@ Group BY Module having Module is not null");
                         var files = folder.GetFiles("*.REVENUDB").OrderBy(x => x.FullName);
                         for (cntVersion = 0; cntVersion < files.Count(); cntVersion++)
                         {
-                            sScript = files.ElementAt(cntVersion).OpenText().ReadToEnd();
+                            sScript = File.ReadAllText(files.ElementAt(cntVersion).FullName);
                             if (sScript.Length > 0)
                             {
-                                // Every occurrence of "GO" is removed, including inside words or
-                                // identifiers that contain those letters, and the rest runs as one
+                                // Lines holding only "GO" are removed, and the rest runs as one
                                 // batch.
-                                sScript = sScript.Replace("GO", "");
+                                sScript = Regex.Replace(sScript, @"^[ \t]*GO[ \t]*\r?$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 Comm.CommandTimeout = 0;
                                 Comm.CommandText = sScript;
                                 Comm.ExecuteNonQuery();
@@ -2625,8 +2631,8 @@ Group BY Module having Module is not null");
                     }
                 }
                 // The stored version is only updated when at least one non-empty script ran; with
-                // nothing to run the transaction still commits and true is returned with
-                // strVersion "0.0".
+                // nothing to run the transaction still commits and true is returned with the
+                // stored version.
                 if (pass)
                 {
                     Comm.CommandText = " update ADM_GlobalPreferences set Value=@Version where Name='VPVersion'";
@@ -2665,7 +2671,7 @@ Group BY Module having Module is not null");
             {
                 connectionstring += ConfigurationManager.AppSettings["DBPassword"];
             }
-            strVersion = "0.0";
+            strVersion = strOldVersion;
             string strphysicalPath = AppDomain.CurrentDomain.BaseDirectory;
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(connectionstring);
 
@@ -2680,18 +2686,20 @@ Group BY Module having Module is not null");
 
                 bool pass = false;
                 DirectoryInfo dir = new DirectoryInfo(strphysicalPath + "MRPIIScripts");
-                foreach (var folder in dir.GetDirectories())
+                Version folderVersion, oldVersion;
+                Version.TryParse(strOldVersion, out oldVersion);
+                foreach (var folder in dir.GetDirectories().Where(f => Version.TryParse(f.Name, out folderVersion)).OrderBy(f => Version.Parse(f.Name)))
                 {
-                    if (string.Compare(folder.Name, strOldVersion) > 0)
+                    if (Version.Parse(folder.Name).CompareTo(oldVersion) > 0)
                     {
                         strVersion = folder.Name;
                         var files = folder.GetFiles("*.REVENUDB").OrderBy(x => x.FullName);
                         for (cntVersion = 0; cntVersion < files.Count(); cntVersion++)
                         {
-                            sScript = files.ElementAt(cntVersion).OpenText().ReadToEnd();
+                            sScript = File.ReadAllText(files.ElementAt(cntVersion).FullName);
                             if (sScript.Length > 0)
                             {
-                                sScript = sScript.Replace("GO", "");
+                                sScript = Regex.Replace(sScript, @"^[ \t]*GO[ \t]*\r?$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 Comm.CommandTimeout = 0;
                                 Comm.CommandText = sScript;
                                 Comm.ExecuteNonQuery();
@@ -2802,7 +2810,7 @@ Group BY Module having Module is not null");
             {
                 connectionstring += ConfigurationManager.AppSettings["DBPassword"];
             }
-            strVersion = "0.0";
+            strVersion = strOldVersion;
             string strphysicalPath = AppDomain.CurrentDomain.BaseDirectory;
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(connectionstring);
 
@@ -2817,18 +2825,20 @@ Group BY Module having Module is not null");
 
                 bool pass = false;
                 DirectoryInfo dir = new DirectoryInfo(strphysicalPath + "FMScripts");
-                foreach (var folder in dir.GetDirectories())
+                Version folderVersion, oldVersion;
+                Version.TryParse(strOldVersion, out oldVersion);
+                foreach (var folder in dir.GetDirectories().Where(f => Version.TryParse(f.Name, out folderVersion)).OrderBy(f => Version.Parse(f.Name)))
                 {
-                    if (string.Compare(folder.Name, strOldVersion) > 0)
+                    if (Version.Parse(folder.Name).CompareTo(oldVersion) > 0)
                     {
                         strVersion = folder.Name;
                         var files = folder.GetFiles("*.REVENUDB").OrderBy(x => x.FullName);
                         for (cntVersion = 0; cntVersion < files.Count(); cntVersion++)
                         {
-                            sScript = files.ElementAt(cntVersion).OpenText().ReadToEnd();
+                            sScript = File.ReadAllText(files.ElementAt(cntVersion).FullName);
                             if (sScript.Length > 0)
                             {
-                                sScript = sScript.Replace("GO", "");
+                                sScript = Regex.Replace(sScript, @"^[ \t]*GO[ \t]*\r?$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 Comm.CommandTimeout = 0;
                                 Comm.CommandText = sScript;
                                 Comm.ExecuteNonQuery();
@@ -2901,7 +2911,7 @@ Group BY Module having Module is not null");
             {
                 connectionstring += ConfigurationManager.AppSettings["DBPassword"];
             }
-            strVersion = "0.0";
+            strVersion = strOldVersion;
             string strphysicalPath = AppDomain.CurrentDomain.BaseDirectory;
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(connectionstring);
 
@@ -2916,19 +2926,21 @@ Group BY Module having Module is not null");
                 bool pass = false;
                 string lstVersion = "0.0";
                 DirectoryInfo dir = new DirectoryInfo(strphysicalPath + "BiddingScripts");
-                foreach (var folder in dir.GetDirectories())
+                Version folderVersion, oldVersion;
+                Version.TryParse(strOldVersion, out oldVersion);
+                foreach (var folder in dir.GetDirectories().Where(f => Version.TryParse(f.Name, out folderVersion)).OrderBy(f => Version.Parse(f.Name)))
                 {
                     lstVersion = folder.Name;
-                    if (string.Compare(folder.Name, strOldVersion) > 0)
+                    if (Version.Parse(folder.Name).CompareTo(oldVersion) > 0)
                     {
                         strVersion = folder.Name;
                         var files = folder.GetFiles("*.REVENUDB").OrderBy(x => x.FullName);
                         for (cntVersion = 0; cntVersion < files.Count(); cntVersion++)
                         {
-                            sScript = files.ElementAt(cntVersion).OpenText().ReadToEnd();
+                            sScript = File.ReadAllText(files.ElementAt(cntVersion).FullName);
                             if (sScript.Length > 0)
                             {
-                                sScript = sScript.Replace("GO", "");
+                                sScript = Regex.Replace(sScript, @"^[ \t]*GO[ \t]*\r?$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 Comm.CommandTimeout = 0;
                                 Comm.CommandText = sScript;
                                 Comm.ExecuteNonQuery();
@@ -2938,8 +2950,7 @@ Group BY Module having Module is not null");
                     }
                 }
                 // When the last folder visited has the same name as the stored version, that name
-                // is returned instead of "0.0", so the label keeps the current version when
-                // nothing newer exists.
+                // is returned, so the label keeps the current version when nothing newer exists.
                 if (string.Compare(lstVersion, strOldVersion) == 0)
                 {
                     strVersion = lstVersion;
@@ -3028,7 +3039,7 @@ Group BY Module having Module is not null");
             {
                 connectionstring += ConfigurationManager.AppSettings["DBPassword"];
             }
-            strVersion = "0.0";
+            strVersion = strOldVersion;
             string strphysicalPath = AppDomain.CurrentDomain.BaseDirectory;
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(connectionstring);
 
@@ -3043,19 +3054,21 @@ Group BY Module having Module is not null");
                 bool pass = false;
                 string lstVersion = "0.0";
                 DirectoryInfo dir = new DirectoryInfo(strphysicalPath + "ResourcePlanningScripts");
-                foreach (var folder in dir.GetDirectories())
+                Version folderVersion, oldVersion;
+                Version.TryParse(strOldVersion, out oldVersion);
+                foreach (var folder in dir.GetDirectories().Where(f => Version.TryParse(f.Name, out folderVersion)).OrderBy(f => Version.Parse(f.Name)))
                 {
                     lstVersion = folder.Name;
-                    if (string.Compare(folder.Name, strOldVersion) > 0)
+                    if (Version.Parse(folder.Name).CompareTo(oldVersion) > 0)
                     {
                         strVersion = folder.Name;
                         var files = folder.GetFiles("*.REVENUDB").OrderBy(x => x.FullName);
                         for (cntVersion = 0; cntVersion < files.Count(); cntVersion++)
                         {
-                            sScript = files.ElementAt(cntVersion).OpenText().ReadToEnd();
+                            sScript = File.ReadAllText(files.ElementAt(cntVersion).FullName);
                             if (sScript.Length > 0)
                             {
-                                sScript = sScript.Replace("GO", "");
+                                sScript = Regex.Replace(sScript, @"^[ \t]*GO[ \t]*\r?$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                                 Comm.CommandTimeout = 0;
                                 Comm.CommandText = sScript;
                                 Comm.ExecuteNonQuery();
@@ -3354,7 +3367,7 @@ EXEC @ReturnCode = msdb.dbo.sp_add_jobstep @job_id=@jobId, @step_name=N'Step1',
 		@os_run_priority=0, @subsystem=N'TSQL', 
 		@command=N'
 
-DECLARE @user_spid INT,@Mins INT,@TotKilled INT
+DECLARE @user_spid NVARCHAR(10),@Mins INT,@TotKilled INT
 SET @Mins=30
 SET @TotKilled=0
 DECLARE CurSPID CURSOR FAST_FORWARD
